@@ -3,8 +3,6 @@ namespace RDMSSystemEngine
     using System.Linq;
     using System.Windows.Controls;
 
-    using DMSSService;
-
     /// <summary>
     /// The clicked item path.
     /// </summary>

@@ -169,6 +169,31 @@ namespace RDMSSystemEngine
 
         public DocumentWrapper(document _originalDocument, documentslockstate locked, documents_status archiveDocState)
         {
+            FillDetails(_originalDocument, locked, archiveDocState);
+        }
+
+        /// <summary>
+        /// Fills type, author, lock, signature and archive state, looking the lock and the archive
+        /// status up by the document's id; true reloads the document from the database first.
+        /// </summary>
+        public void GetOrRefreshDocumentDetails(bool refresh)
+        {
+            if (refresh && originalDocument != null)
+            {
+                var entry = Global.RdmsContext.Entry(originalDocument);
+                if (entry.State == System.Data.Entity.EntityState.Detached)
+                    originalDocument = Global.RdmsContext.documents.FirstOrDefault(p => p.id == id);
+                else
+                    entry.Reload();
+            }
+
+            var locked = Global.RdmsContext.documentslockstates.FirstOrDefault(p => p.doc_id == id);
+            var archiveDocState = Global.RdmsContext.documents_status.FirstOrDefault(p => p.doc_id == id);
+            FillDetails(originalDocument, locked, archiveDocState);
+        }
+
+        private void FillDetails(document _originalDocument, documentslockstate locked, documents_status archiveDocState)
+        {
             if (_originalDocument != null)
             {
                 id = _originalDocument.id;

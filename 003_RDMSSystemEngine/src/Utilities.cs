@@ -11,8 +11,6 @@ namespace RDMSSystemEngine
     using System.Windows.Interop;
     using System.Windows.Media.Imaging;
 
-    using DMSSService;
-
     using RDMSSystemEngine.Classes;
 
     using System.Drawing;
@@ -274,6 +272,14 @@ namespace RDMSSystemEngine
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Replaces every character that a file name may not hold.
+        /// </summary>
+        public static string ReplaceInvalidFileNameChars(this string fileName, string replacement)
+        {
+            return string.Join(replacement, fileName.Split(Path.GetInvalidFileNameChars()));
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using DocuShareVaultLite;
 using System;
 using System.Collections.Generic;
 using System.Linq;

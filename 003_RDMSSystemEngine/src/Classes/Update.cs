@@ -10,8 +10,6 @@ namespace RDMSSystemEngine.Classes
     using System.Diagnostics;
     using System.Runtime.InteropServices;
 
-    using DMSSService;
-
     using log4net;
 
     /// <summary>

@@ -1,0 +1,9 @@
+namespace RDMSSystemEngine
+{
+    using System;
+    
+    public class docgroup
+    {
+        public long id { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace RDMSSystemEngine
+{
+    using System;
+    
+    public class docgroupmember
+    {
+        public long id { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace RDMSSystemEngine
+{
+    using System;
+    
+    public class documentsmeta
+    {
+        public long id { get; set; }
+    }
+}

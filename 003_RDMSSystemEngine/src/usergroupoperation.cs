@@ -1,0 +1,9 @@
+namespace RDMSSystemEngine
+{
+    using System;
+    
+    public class usergroupoperation
+    {
+        public long id { get; set; }
+    }
+}

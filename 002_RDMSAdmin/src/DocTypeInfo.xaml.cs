@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using log4net;
 using RDMSSystemEngine;
 using RDMSSystemEngine.Classes;
-using RDMSSystemEngine.Enums;
+using static RDMSSystemEngine.Enums;
 
 namespace RDMSAdmin
 {
@@ -121,8 +121,8 @@ namespace RDMSAdmin
             // Only edits of an existing type are audited. The old and new names are filled in only
             // when the name actually changed, otherwise both are null.
             if(SelectedItem != null)
-                AuditManager.AddAuditEntry(AuditOperationOn.DocumentType,
-                                   AuditOperationTypes.Edit,
+                AuditManager.AddAuditEntry(AuditOperationOn.DocumentTypes,
+                                   AuditOperationTypes.Update,
                                    0, 0, 0,
                                    previousTypeName,
                                    previousTypeName != txtName.Text ? previousTypeName : null,

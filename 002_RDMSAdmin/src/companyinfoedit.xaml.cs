@@ -54,10 +54,10 @@ namespace RDMSAdmin
                     Enums.FileMode companyStorageMode = DbMethods.GetStorageMode(ref fileBaseLocation, selectedCompany);
                     switch (companyStorageMode)
                     {
-                        case Enums.FileMode.DbOrNetwork:
+                        case Enums.FileMode.Network:
                             rbFileModeNetwork.IsChecked = true;
                             break;
-                        case Enums.FileMode.API:
+                        case Enums.FileMode.Api:
                             break;
                     }
                     // A company without a stored folder falls back to the default vault path;
@@ -112,9 +112,9 @@ namespace RDMSAdmin
             if (companyInfoFormValidated && networkCredentialsVaidated())
             {
                 
-                Enums.FileMode fileMode = rbFileModeAPI.IsChecked.Value ? Enums.FileMode.API : Enums.FileMode.DbOrNetwork;
+                Enums.FileMode fileMode = rbFileModeAPI.IsChecked.Value ? Enums.FileMode.Api : Enums.FileMode.Network;
                 // API mode stores no folder, so null is passed to the database layer.
-                string storageFolder = fileMode == Enums.FileMode.API ? null : fileBaseLocation.Text;
+                string storageFolder = fileMode == Enums.FileMode.Api ? null : fileBaseLocation.Text;
                 company.name = txtCompName.Text;
                 bool? addUpdateResult = false;
 
@@ -173,7 +173,7 @@ namespace RDMSAdmin
                     // The audit entry is written before the database update and regardless of
                     // whether migration succeeded; old and new names are passed only when the name
                     // changed.
-                    AuditManager.AddAuditEntry(Enums.AuditOperationOn.CompanyDetails, Enums.AuditOperationTypes.UpdateCompany, company.id, 0, 0, iniName, iniName != txtCompName.Text ? iniName : null,
+                    AuditManager.AddAuditEntry(Enums.AuditOperationOn.Companies, Enums.AuditOperationTypes.Update, company.id, 0, 0, iniName, iniName != txtCompName.Text ? iniName : null,
                     iniName != txtCompName.Text ? txtCompName.Text : null, null);
 
                     if (addUpdateResult.Value)

@@ -32,6 +32,7 @@ namespace RDMSSystemEngine
         {
             var item = new MenuItem { Header = itemName };
             item.IsEnabled = menuIsEnabled;
+            if (method != null) item.Click += method;
                 CM.Items.Add(item);
             return item;
         }

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System;
 using System.Text;
 using RDMSSystemEngine;
-using RDMSSystemEngine.NamedTypes;
 using RDMSSystemEngine.Classes;
 using System.IO;
 using Microsoft.Win32;

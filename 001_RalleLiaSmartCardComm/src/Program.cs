@@ -63,9 +63,7 @@ namespace RalleLiaSmartCardComm
             // which are then printed.
             bool? result = Signer.SignMsg(ref dummyDataToSign, foundCertificate);
 
-            // A null result throws here on .Value; the exception is on the worker thread, outside
-            // Main's catch.
-            if (result.Value)
+            if (result == true)
             {
                 byte[] b = dummyDataToSign;
 
@@ -76,7 +74,7 @@ namespace RalleLiaSmartCardComm
                 }
 
             }
-            else if (result.HasValue == true && result.Value == false)
+            else if (result == false)
             {
                 Console.WriteLine("Cancel");
             }

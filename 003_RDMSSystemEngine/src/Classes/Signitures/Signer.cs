@@ -98,7 +98,7 @@ namespace RDMSSystemEngine.Classes.Signitures
             Pkcs9SigningTime signingTime = new Pkcs9SigningTime();
             ContentInfo contentInfo = new ContentInfo(data);
             SignedCms signedCms = new SignedCms(contentInfo, true);
-            signedCms.Decode(data);
+            signedCms.Decode(encodedSignedCms);
             try
             {
                 Console.Write("Checking signature on message ... ");
@@ -209,7 +209,7 @@ namespace RDMSSystemEngine.Classes.Signitures
                 {
                     foreach (var signedAttribute in signerInfo.SignedAttributes)
                     {
-                        if (signedAttribute.Oid.FriendlyName == "Signing Time")
+                        if (signedAttribute.Oid.Value == "1.2.840.113549.1.9.5")
                         {
                             Pkcs9SigningTime signingTime = signedAttribute.Values[0] as Pkcs9SigningTime;
                             if (signingTime != null)

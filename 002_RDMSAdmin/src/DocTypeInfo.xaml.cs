@@ -101,9 +101,6 @@ namespace RDMSAdmin
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            if (OnSavingStarted != null)
-                OnSavingStarted("Se salvează salvează " + txtName.Text, new EventArgs());
-
             // A null SelectedItem means a new type. Its previous name is then null, and line 159
             // passes true so the type is inserted rather than updated.
             var record = SelectedItem ?? new documenttype();
@@ -115,6 +112,9 @@ namespace RDMSAdmin
             ValidateForm(null, null);
             if (!_formValidated)
                 return;
+
+            if (OnSavingStarted != null)
+                OnSavingStarted("Se salvează salvează " + txtName.Text, new EventArgs());
 
             record.name = txtName.Text;
 

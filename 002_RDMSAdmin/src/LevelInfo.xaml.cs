@@ -117,9 +117,6 @@ namespace RDMSAdmin
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            if (OnSavingStarted != null)
-                OnSavingStarted("Se salvează nivelul de clasificare " + txtName.Text, EventArgs.Empty);
-
             // Editing changes the loaded entity in place; otherwise a fresh level is built and
             // only added to the list below.
             classificationlevel level = SelectedItem ?? new classificationlevel();
@@ -128,6 +125,9 @@ namespace RDMSAdmin
             ValidateForm(null, null);
             if (!_formValidated)
                 return;
+
+            if (OnSavingStarted != null)
+                OnSavingStarted("Se salvează nivelul de clasificare " + txtName.Text, EventArgs.Empty);
 
             level.name = txtName.Text;
 

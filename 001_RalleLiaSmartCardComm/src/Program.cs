@@ -47,9 +47,9 @@ namespace RalleLiaSmartCardComm
             }
             Thread.Sleep(100);
 
-            // Every process with this name is killed, this one included, so Main never returns
-            // normally and no exit code is set; the lookup is by process name, not path.
-            Process[] expProc = Process.GetProcessesByName("RalleLiaSmartCardComm");
+            // This process kills itself, so Main never returns normally and no exit code is set;
+            // other instances, still signing, are left running.
+            Process[] expProc = { Process.GetCurrentProcess() };
             foreach (var process in expProc)
             {
                 process.Kill();

@@ -95,7 +95,7 @@ namespace RDMSSystemEngine
 
             get
             {
-                return FlowInProgress || FlowDone;
+                return FlowInProgress || FlowDone ? FlowDone : (bool?)null;
             }
         }
 
@@ -117,6 +117,8 @@ namespace RDMSSystemEngine
             {
                 return !IsInEdit;
             }
+            // DataContractSerializer needs a setter; the value follows IsInEdit.
+            private set { }
         }
         [DataMember]
         public string InEditBy { get; set; }
@@ -142,6 +144,7 @@ namespace RDMSSystemEngine
             {
                 return ArhivedSuccessfully || ArhiveInProgress || ArhiveError;
             }
+            private set { }
         }
 
         [DataMember]
@@ -149,8 +152,9 @@ namespace RDMSSystemEngine
         {
             get
             {
-                return (originalDocument.doc_title.Trim() + "." + originalDocument.file_type.ToLower()).ReplaceInvalidFileNameChars(string.Empty);
+                return originalDocument == null ? null : (originalDocument.doc_title.Trim() + "." + originalDocument.file_type.ToLower()).ReplaceInvalidFileNameChars(string.Empty);
             }
+            private set { }
         }
 
         [DataMember]
@@ -158,8 +162,9 @@ namespace RDMSSystemEngine
         {
             get
             {
-                return originalDocument.file_type;
+                return originalDocument?.file_type;
             }
+            private set { }
         }
 
         public System.Windows.Media.ImageSource docImg { get; set; }

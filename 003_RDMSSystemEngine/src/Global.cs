@@ -63,6 +63,7 @@ namespace RDMSSystemEngine
             BinaryFormatter bf= new BinaryFormatter();
             bf.Binder = new SettingsBinder();
             var settingsCl=bf.Deserialize(fs);
+            fs.Close();
             var mySettings= settingsCl as Settings;
             try
             {

@@ -72,17 +72,17 @@ namespace RDMSSystemEngine.Tests
         }
 
         [Fact]
-        public void DocumentTypeRenameWritesTheQueuedUpdateRow()
+        public void DocumentTypeRenameWritesAnUpdateRowAfterTheSave()
         {
             var record = new documenttype { name = "Offers" };
             Assert.Equal(true, DbMethods.AddUpdateDeleteDocType(record, true));
             Assert.True(record.id > 0 && record.created > 0);
 
-            // As DocTypeInfo queues it before saving.
-            AuditManager.AddAuditEntry(Enums.AuditOperationOn.DocumentTypes, Enums.AuditOperationTypes.Update, 0, 0, 0, "Offers", "Offers", "Quotes");
+            // As DocTypeInfo writes it once the type is saved.
             record.name = "Quotes";
             Assert.Equal(true, DbMethods.AddUpdateDeleteDocType(record, false));
             Assert.NotNull(record.updated);
+            AuditManager.AddAuditEntry(Enums.AuditOperationOn.DocumentTypes, Enums.AuditOperationTypes.Update, 0, 0, 0, "Offers", "Offers", "Quotes", applyChanges: true);
 
             var rows = DatabaseFixture.AuditRowsAbout("Offers");
             Assert.Equal(new long?[] { (long)Enums.AuditOperationTypes.Create, (long)Enums.AuditOperationTypes.Update }, rows.Select(p => p.operation_type));

@@ -40,6 +40,24 @@ namespace RDMSSystemEngine.Tests
             Assert.Equal("North", row.CompanyName);
             Assert.Equal("North HQ", row.BranchName);
             Assert.Equal("Administrator", row.UserName);
+
+            AuditManager.AddAuditEntry(Enums.AuditOperationOn.Documents, Enums.AuditOperationTypes.Update, north.id, northBranch.id, 77, "document row", "a", "b", null, true);
+            Assert.Equal("document row", names(AuditManager.GetAuditEvents(today, today, null, null, null, false, 77)));
+        }
+
+        [Fact]
+        public void RowRefusedByTheDatabaseDoesNotFailLaterSaves()
+        {
+            Assert.Equal(true, Utilities.DoLogin("admin", "admin"));
+            Global.RdmsContext.Database.ExecuteSqlCommand("CREATE TRIGGER refuse BEFORE INSERT ON audit WHEN NEW.operation_detail = 'refused' BEGIN SELECT RAISE(ABORT, 'refused'); END");
+            AuditManager.AddAuditEntry(Enums.AuditOperationOn.Companies, Enums.AuditOperationTypes.Create, 0, 0, 0, "refused row", null, null, "refused");
+            Assert.False(AuditManager.ApplyChanges());
+            AuditManager.RemoveCurrentEntries();
+
+            AuditManager.AddAuditEntry(Enums.AuditOperationOn.Companies, Enums.AuditOperationTypes.Create, 0, 0, 0, "later row", null, null, null, true);
+            Global.RdmsContext.Database.ExecuteSqlCommand("DROP TRIGGER refuse");
+            Assert.Single(DatabaseFixture.AuditRowsAbout("later row"));
+            Assert.Empty(DatabaseFixture.AuditRowsAbout("refused row"));
         }
 
         [Theory]

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization;
 using Xunit;
 
 namespace RDMSSystemEngine.Tests
@@ -30,6 +32,16 @@ namespace RDMSSystemEngine.Tests
             Assert.True(wrapper.ArhiveInProgress && wrapper.Arhived && !wrapper.ArhivedSuccessfully);
             Assert.Equal(Time.ToDateTime(1700000000L), wrapper.CreatedAsDateTime);
             Assert.Equal("Order12.pdf", wrapper.documentName);
+
+            var serializer = new DataContractSerializer(typeof(DocumentWrapper));
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, wrapper);
+                stream.Position = 0;
+                var copy = (DocumentWrapper)serializer.ReadObject(stream);
+                Assert.Equal("Order12.pdf", copy.documentName);
+                Assert.True(copy.IsInEdit && !copy.NotInEdit && copy.Arhived);
+            }
 
             var missing = new DocumentWrapper(document.id + 1000);
             Assert.False(missing.DocumentStillExists);

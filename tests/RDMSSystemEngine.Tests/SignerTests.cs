@@ -13,11 +13,13 @@ namespace RDMSSystemEngine.Tests
     /// <summary>
     /// Data/ca.cer is a test certificate authority and Data/ca.crl its (empty) revocation list; Data/signer.pfx
     /// (password "test") holds the signer it issued, "CN=Test Signer, O=Test Org, E=signer@example.com", and its key.
+    /// Data/smartcard.cer is self-signed, with the Smart Card Logon key usage; its key is not in the store.
     /// </summary>
     public class SignerTests
     {
         private static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
         private static readonly X509Certificate2 SignerCertificate;
+        private static readonly X509Certificate2 SmartCardCertificate = new X509Certificate2(Path.Combine(Dir, "Data", "smartcard.cer"));
 
         /// <summary>
         /// A Mono store made for these tests: the signer and its key in My, the authority and its list in Trust (Root);
@@ -40,18 +42,19 @@ namespace RDMSSystemEngine.Tests
             Run("certmgr", "-importKey -c -p test My " + Path.Combine(Dir, "Data", "signer.pfx"));
             Run("certmgr", "-add -c Trust " + Path.Combine(Dir, "Data", "ca.cer"));
             Run("certmgr", "-add -crl Trust " + Path.Combine(Dir, "Data", "ca.crl"));
+            Run("certmgr", "-add -c My " + Path.Combine(Dir, "Data", "smartcard.cer"));
         }
 
         private static string Run(string program, string arguments)
         {
-            var start = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Store };
+            var start = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Store };
             using (var process = Process.Start(start))
             {
-                return process.StandardOutput.ReadToEnd();
+                return process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
             }
         }
 
-        // The program kills itself at its end: its output is read to the end and its exit code is not used.
+        // The program kills itself at its end: its output (with its errors) is read to the end and its exit code is not used.
         [Fact]
         public void ConsoleProgramPrintsTheSerialSignedByItsCertificate()
         {
@@ -64,6 +67,16 @@ namespace RDMSSystemEngine.Tests
             Assert.Equal(Encoding.ASCII.GetBytes(SignerCertificate.SerialNumber), cms.ContentInfo.Content);
             Assert.Equal(SignerCertificate, cms.SignerInfos[0].Certificate);
             Assert.Equal("", Run("mono", exe + " 0102"));
+            // Without its key the certificate cannot sign: nothing is printed, and nothing crashes.
+            Assert.Equal("", Run("mono", exe + " " + SmartCardCertificate.SerialNumber));
+        }
+
+        [Fact]
+        public void StoreGivesTheSmartCardCertificatesOnly()
+        {
+            bool isCancel = false;
+            Assert.Equal(SmartCardCertificate, Signer.GetCertificateFromStore(null, ref isCancel, null, true));
+            Assert.Equal(new[] { SmartCardCertificate }, Signer.GetCertificatesFromStore());
         }
 
         [Fact]

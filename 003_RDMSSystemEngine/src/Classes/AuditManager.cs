@@ -133,7 +133,8 @@ namespace RDMSSystemEngine.Classes
 
         /// <summary>
         /// Writes all queued entries in one save and returns false on failure. On failure the queue
-        /// is kept, so the next call will try the same entries again along with any new ones.
+        /// is kept, so the next call will try the same entries again along with any new ones; the
+        /// entries leave the shared context, so other saves do not fail on them.
         /// </summary>
         public static bool ApplyChanges()
         {
@@ -154,6 +155,11 @@ namespace RDMSSystemEngine.Classes
             catch (Exception ex)
             {
                 log.Error(MethodBase.GetCurrentMethod().DeclaringType.Name, ex);
+
+                foreach (var item in newEntries)
+                {
+                    Global.RdmsContext.Entry(item).State = System.Data.Entity.EntityState.Detached;
+                }
 
                 result = false;
             }
@@ -229,8 +235,8 @@ namespace RDMSSystemEngine.Classes
                 long fromTimestamp = Time.ToUnixTimestamp(new DateTime(from.Year, from.Month, from.Day, 00, 00, 00));
 
                 // The +1 makes the upper bound the next midnight, for example 23:59:59 -> 00:00:00
-                // of the next day. Because the comparison is <=, a row stamped exactly at that
-                // midnight is included too.
+                // of the next day. Because the comparison is <, a row stamped exactly at that
+                // midnight belongs to the next day only.
                 long toTimestamp = Time.ToUnixTimestamp(new DateTime(to.Year, to.Month, to.Day, 23, 59, 59)) + 1;
 
                 // ClientApp selects only login/logout rows for the client and admin apps.
@@ -243,7 +249,7 @@ namespace RDMSSystemEngine.Classes
 
                     clientOperations.Add(Convert.ToInt64(Enums.AuditOperationOn.AdminAppLogin));
 
-                    var result = Global.RdmsContext.audits.Where(p => p.timestamp >= fromTimestamp && p.timestamp <= toTimestamp && clientOperations.Contains((long)p.operation_on)).Select(entries => entries);
+                    var result = Global.RdmsContext.audits.Where(p => p.timestamp >= fromTimestamp && p.timestamp < toTimestamp && clientOperations.Contains((long)p.operation_on)).Select(entries => entries);
 
                     if (companyId != null)
                     {
@@ -285,7 +291,7 @@ namespace RDMSSystemEngine.Classes
 
                     clientOperations.Add(Convert.ToInt64(Enums.AuditOperationOn.AdminAppLogin));
 
-                    var result = Global.RdmsContext.audits.Where(p => p.timestamp >= fromTimestamp && p.timestamp <= toTimestamp && !clientOperations.Contains((long)p.operation_on)).Select(entries => entries);
+                    var result = Global.RdmsContext.audits.Where(p => p.timestamp >= fromTimestamp && p.timestamp < toTimestamp && !clientOperations.Contains((long)p.operation_on)).Select(entries => entries);
 
                     if (companyId != null)
                     {
@@ -300,6 +306,11 @@ namespace RDMSSystemEngine.Classes
                     if (userId != null)
                     {
                         result = result.Where(entries => entries.user_id == userId || entries.user_name == null);
+                    }
+
+                    if(docId > -1)
+                    {
+                        result = result.Where(entries => entries.document_id == docId);
                     }
 
                     List<AuditResult> returnValue = new List<AuditResult>();

@@ -125,9 +125,8 @@ namespace RDMSSystemEngine.Classes
             }
             catch (Exception)
             {
-                // On any failure the last stored result is returned, which may belong to an
-                // earlier window.
-                return result;
+                // On any failure None is returned, as no window was answered.
+                return MessageBoxResult.None;
             }
         }
 

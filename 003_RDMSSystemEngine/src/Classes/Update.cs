@@ -182,7 +182,7 @@ namespace RDMSSystemEngine.Classes
             if (foundPatches.Any())
             {
                 {
-                    if (foundPatches.Select(p => p.oldVersion == CurrentVersion).Any())
+                    if (foundPatches.Any(p => p.oldVersion == CurrentVersion))
                     {
                         var ordered = new List<PatchFile>();
                         OrderPatches(ref foundPatches, CurrentVersion, ref ordered);
@@ -255,7 +255,7 @@ namespace RDMSSystemEngine.Classes
                     if (firstTry)
                     {
                         GetAvailableUpdates();
-                        InstallAllUpdates(false);
+                        return InstallAllUpdates(false);
                     }
 
                     result = true;
@@ -309,6 +309,8 @@ namespace RDMSSystemEngine.Classes
                 {
                     process.WaitForExit();
                 }
+
+                process.Dispose();
 
                 return true;
             }

@@ -304,14 +304,14 @@ namespace RDMSSystemEngine.Classes.Signitures
                     {
                         foreach (X509Extension extension in item.Extensions)
                         {
-                            if (extension.Oid.FriendlyName == "Enhanced Key Usage")
+                            if (extension.Oid.Value == "2.5.29.37") // Enhanced Key Usage, by OID: friendly names are translated
                             {
 
                                 X509EnhancedKeyUsageExtension ext = (X509EnhancedKeyUsageExtension)extension;
                                 OidCollection oids = ext.EnhancedKeyUsages;
                                 foreach (Oid oid in oids)
                                 {
-                                    if (oid.FriendlyName == "Smart Card Logon")
+                                    if (oid.Value == "1.3.6.1.4.1.311.20.2.2") // Smart Card Logon
                                     {
                                         csValOnlyForSmartCard.Add(item);
                                     }
@@ -400,14 +400,14 @@ namespace RDMSSystemEngine.Classes.Signitures
             {
                 foreach (X509Extension extension in item.Extensions)
                 {
-                    if (extension.Oid.FriendlyName == "Enhanced Key Usage")
+                    if (extension.Oid.Value == "2.5.29.37") // Enhanced Key Usage, by OID: friendly names are translated
                     {
 
                         X509EnhancedKeyUsageExtension ext = (X509EnhancedKeyUsageExtension)extension;
                         OidCollection oids = ext.EnhancedKeyUsages;
                         foreach (Oid oid in oids)
                         {
-                            if (oid.FriendlyName == "Smart Card Logon")
+                            if (oid.Value == "1.3.6.1.4.1.311.20.2.2") // Smart Card Logon
                             {
                                 csValOnlyForSmartCard.Add(item);
                             }

@@ -118,16 +118,6 @@ namespace RDMSAdmin
 
             record.name = txtName.Text;
 
-            // Only edits of an existing type are audited. The old and new names are filled in only
-            // when the name actually changed, otherwise both are null.
-            if(SelectedItem != null)
-                AuditManager.AddAuditEntry(AuditOperationOn.DocumentTypes,
-                                   AuditOperationTypes.Update,
-                                   0, 0, 0,
-                                   previousTypeName,
-                                   previousTypeName != txtName.Text ? previousTypeName : null,
-                                   previousTypeName != txtName.Text ? txtName.Text : null);
-            
             var result = DbMethods.AddUpdateDeleteDocType(record, SelectedItem == null);
 
             // A null result is treated as a database failure. A false result raises neither
@@ -142,6 +132,17 @@ namespace RDMSAdmin
             {
                 if (result.Value)
                 {
+                    // Only saved edits of an existing type are audited. The old and new names are
+                    // filled in only when the name actually changed, otherwise both are null.
+                    if(SelectedItem != null)
+                        AuditManager.AddAuditEntry(AuditOperationOn.DocumentTypes,
+                                           AuditOperationTypes.Update,
+                                           0, 0, 0,
+                                           previousTypeName,
+                                           previousTypeName != txtName.Text ? previousTypeName : null,
+                                           previousTypeName != txtName.Text ? txtName.Text : null,
+                                           applyChanges: true);
+
                     if (_addedMeta.Any())
                     {
                         try
@@ -163,6 +164,7 @@ namespace RDMSAdmin
                             if (OnSavingError != null)
                                 OnSavingError(null, new EventArgs());
                             ShowDatabaseErrorMessage();
+                            return;
                         }
                     }
                     if (OnSaved != null)
@@ -236,8 +238,10 @@ namespace RDMSAdmin
                     return;
             }
             // The item leaves the list right away, but the database row is deleted only on the
-            // next SaveChanges. Any exception from the context removal is ignored.
+            // next SaveChanges. A property added since the last save is only dropped from
+            // _addedMeta; the context removal then throws, which is ignored.
             docTypePropertyList.Items.Remove(docTypePropertyList.SelectedItem);
+            _addedMeta.Remove(item);
             try
             {
                 Global.RdmsContext.doctypesmetas.Remove(item);

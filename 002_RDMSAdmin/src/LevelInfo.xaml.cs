@@ -129,7 +129,7 @@ namespace RDMSAdmin
             if (OnSavingStarted != null)
                 OnSavingStarted("Se salvează nivelul de clasificare " + txtName.Text, EventArgs.Empty);
 
-            level.name = txtName.Text;
+            level.name = txtName.Text.Trim();
 
             // set order of list
             var levels = DbMap.Classificationlevels.OrderBy(p => p.lvl_nr).Where(p => SelectedItem == null || p.id != SelectedItem.id).ToList();
@@ -179,7 +179,7 @@ namespace RDMSAdmin
 
                 // check for duplicate
                 var list = DbMap.Classificationlevels.Where(p => _isNew || (SelectedItem == null || p.id != SelectedItem.id));
-                // The comparison uses the trimmed text, but the untrimmed text is what gets saved.
+                // The comparison uses the trimmed text, which is also what gets saved.
                 bool allowSave = !(list.Select(p => p.name).Contains(txtName.Text.Trim()));
                 if (allowSave)
                 {

@@ -130,28 +130,36 @@ namespace RDMSAdmin
                         if (OnTopInfoWindow.Show("Doriţi migrarea documentelor la noua locaţie?", MessageBoxButton.YesNo, null, true) == MessageBoxResult.Yes)
                         {
                             OnTopInfoWindow.Show("Migrare documente în curs de desfăşurare...",null,null, false);
-                            // Documents are copied first and the old folder is only emptied after
-                            // every file copied; a failed copy leaves both folders and skips the
-                            // update, so the company keeps pointing at the old location.
-                            if (!CopyFolder(oldStorageLocation, newStorageLocation))
+                            // Copy and delete run under the entered network credentials, as
+                            // CheckNetworkAccess checked them. Documents are copied first and the
+                            // old folder is only emptied after every file copied; a failed copy
+                            // leaves both folders and skips the update, so the company keeps
+                            // pointing at the old location.
+                            IntPtr token = IntPtr.Zero;
+                            using (LogonUser(networkUser.Text, newStorageLocation, networkPassword.Password,
+                                LOGON32_LOGON_NEW_CREDENTIALS, LOGON32_PROVIDER_DEFAULT, ref token) ? WindowsIdentity.Impersonate(token) : null)
                             {
-                                OnTopInfoWindow.Show("'" + newStorageLocation + "'\nnu este accesibil.\nVerificaţi Calea şi drepturile de acces", MessageBoxButton.OK);
-                            }
-                            else
-                            {
-                                try
+                                if (!CopyFolder(oldStorageLocation, newStorageLocation))
                                 {
-                                    // Deletion failures are swallowed because the copy already
-                                    // succeeded; the message only appears under a debugger.
-                                    DeleteDirectory(oldStorageLocation, true);
+                                    OnTopInfoWindow.Show("'" + newStorageLocation + "'\nnu este accesibil.\nVerificaţi Calea şi drepturile de acces", MessageBoxButton.OK);
                                 }
-                                catch (Exception x)
+                                else
                                 {
-                                    if (System.Diagnostics.Debugger.IsAttached)
-                                        System.Windows.MessageBox.Show(x.Message);
+                                    try
+                                    {
+                                        // Deletion failures are swallowed because the copy already
+                                        // succeeded; the message only appears under a debugger.
+                                        DeleteDirectory(oldStorageLocation, true);
+                                    }
+                                    catch (Exception x)
+                                    {
+                                        if (System.Diagnostics.Debugger.IsAttached)
+                                            System.Windows.MessageBox.Show(x.Message);
+                                    }
+                                    addUpdateResult = true;
                                 }
-                                addUpdateResult = true;
                             }
+                            CloseHandle(token);
                             OnTopInfoWindow.Close();
 
 
@@ -211,8 +219,8 @@ namespace RDMSAdmin
 
         /// <summary>
         /// Recursively copies files, overwriting existing ones. A missing source counts as success
-        /// (nothing to migrate); any file copy failure aborts and returns false, possibly after a
-        /// partial copy.
+        /// (nothing to migrate); a folder that cannot be created or any file copy failure aborts
+        /// and returns false, possibly after a partial copy.
         /// </summary>
         private static bool CopyFolder(string sourceFolder, string destFolder)
         {
@@ -220,7 +228,14 @@ namespace RDMSAdmin
             {
                 if (!Directory.Exists(destFolder))
                 {
-                    Directory.CreateDirectory(destFolder);
+                    try
+                    {
+                        Directory.CreateDirectory(destFolder);
+                    }
+                    catch
+                    {
+                        return false;
+                    }
                 }
                 string[] files = Directory.GetFiles(sourceFolder);
                 foreach (string file in files)
@@ -454,6 +469,9 @@ namespace RDMSAdmin
 
         [DllImport("advapi32.dll", SetLastError = true)]
         private static extern bool LogonUser(string lpszUsername, string lpszDomain, string lpszPassword, int dwLogonType, int dwLogonProvider, ref IntPtr phToken);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr handle);
 
         /// <summary>
         /// Win32 logon type and provider values passed to LogonUser.

@@ -83,6 +83,8 @@ namespace RDMSAdmin.Controls.Windows
 				this.allBranches.IsChecked = true;
 				this.allBranches.IsEnabled = false;
 				this.branchesList.SelectedIndex = -1;
+				// No branch selection follows to rebuild the users, so they are rebuilt here.
+				this.populateUsers();
 			}
 		}
 
@@ -111,8 +113,8 @@ namespace RDMSAdmin.Controls.Windows
 		private void populateUsers()
 		{
 			// Runs before any branch exists while branches are still being filled; the later
-			// branch selection calls it again.
-			if(this.branchesList.SelectedItem == null)
+			// branch selection calls it again. With all branches checked no branch is needed.
+			if(this.branchesList.SelectedItem == null && !this.allBranches.IsChecked.Value)
 			{
 				return;
 			}
@@ -192,9 +194,12 @@ namespace RDMSAdmin.Controls.Windows
 			}
 			else
 			{
-				this.allBranches.IsChecked = false;
-				this.allBranches.IsEnabled = true;
+				// As in populateBranches: a company without branches keeps the box locked on.
+				this.allBranches.IsChecked = this.branchesList.Items.Count == 0;
+				this.allBranches.IsEnabled = this.branchesList.Items.Count >= 1;
 			}
+			// The users follow the companies chosen, also when the branch box kept its state.
+			this.populateUsers();
 		}
 
 		private void allBranches_Checked(object sender, RoutedEventArgs e)

@@ -35,9 +35,9 @@ namespace RDMSSystemEngine
         public static bool HasCreateRightFor(documenttype docType)
         {
             // Create right is held when any operation linked to the user for this document type
-            // has id 2; read, update and delete use ids 1, 3 and 4 in the same way.
+            // has the id of UserRight.Create; read, update and delete work in the same way.
             return
-                GetOperationListBy(docType).Select(p => p.id).Contains(2L);
+                GetOperationListBy(docType).Select(p => p.id).Contains((long)Enums.UserRight.Create);
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace RDMSSystemEngine
         /// <returns>boolean</returns>
         public static bool HasReadRightFor(documenttype docType)
         {
-            return GetOperationListBy(docType).Select(p => p.id).Contains(1L);
+            return GetOperationListBy(docType).Select(p => p.id).Contains((long)Enums.UserRight.Read);
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace RDMSSystemEngine
         public static bool HasUpdateRightFor(documenttype docType)
         {
             return
-                GetOperationListBy(docType).Select(p => p.id).Contains(3L);
+                GetOperationListBy(docType).Select(p => p.id).Contains((long)Enums.UserRight.Update);
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace RDMSSystemEngine
         public static bool HasDeleteRightFor(documenttype docType)
         {
             return
-                GetOperationListBy(docType).Select(p => p.id).Contains(4L);
+                GetOperationListBy(docType).Select(p => p.id).Contains((long)Enums.UserRight.Delete);
         }
 
         /// <summary>

@@ -224,15 +224,15 @@ namespace RDMSSystemEngine
 
                 IsSigned = originalDocument.internal_file_name.ToUpper().Contains("P7S") ? true : false;
 
-                ArhiveDocState = archiveDocState != null ? archiveDocState : new documents_status { doc_id = id, status = -1, archived_by = null };
+                ArhiveDocState = archiveDocState != null ? archiveDocState : new documents_status { doc_id = id, status = (long)Enums.ArhivedState.NotArchived, archived_by = null };
 
-                ArhivedSuccessfully = ArhiveDocState.status == 1;
-                ArhiveInProgress = ArhiveDocState.status == 0;
-                ArhiveError = ArhiveDocState.status == 2;
+                ArhivedSuccessfully = ArhiveDocState.status == (long)Enums.ArhivedState.Success;
+                ArhiveInProgress = ArhiveDocState.status == (long)Enums.ArhivedState.InProgress;
+                ArhiveError = ArhiveDocState.status == (long)Enums.ArhivedState.Error;
             }
             else
             {
-                ArhiveDocState = new documents_status { doc_id = id, status = -1, archived_by = null };
+                ArhiveDocState = new documents_status { doc_id = id, status = (long)Enums.ArhivedState.NotArchived, archived_by = null };
                 FileIsNotAvailable = true;
                 DocumentStillExists = false;
             }

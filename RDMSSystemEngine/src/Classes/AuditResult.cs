@@ -77,8 +77,9 @@ namespace RDMSSystemEngine.Classes
 
             if (Entry.operation_detail != null)
             {
-                // Types 5 and 6 show the detail in parentheses instead of after the preposition.
-                if (Entry.operation_type == 5 || Entry.operation_type == 6)
+                // Sign and Archive rows show the detail in parentheses instead of after the
+                // preposition.
+                if (Entry.operation_type == (long)Enums.AuditOperationTypes.Sign || Entry.operation_type == (long)Enums.AuditOperationTypes.Archive)
                 {
                     operationLinkedTo = " (" + Entry.operation_detail + ")";
                 }
@@ -90,11 +91,11 @@ namespace RDMSSystemEngine.Classes
                 }
             }
 
-            // These numeric type codes produce a sentence starting with "Utilizator" and the
+            // These operation types produce a sentence starting with "Utilizator" and the
             // property name, with no leading "A ".
-            bool isUserOp = Entry.operation_type == 5 || Entry.operation_type == 7 || Entry.operation_type == 8 || Entry.operation_type == 14;
+            bool isUserOp = Entry.operation_type == (long)Enums.AuditOperationTypes.Sign || Entry.operation_type == (long)Enums.AuditOperationTypes.SignIn || Entry.operation_type == (long)Enums.AuditOperationTypes.SignOut || Entry.operation_type == (long)Enums.AuditOperationTypes.InvalidSignIn;
 
-            if(Entry.operation_type == 13 || isUserOp)
+            if(Entry.operation_type == (long)Enums.AuditOperationTypes.WorkFlowStepDone || isUserOp)
             {
                 OperationFullDescription = string.Format(@"{0}{1} {2}{3}{4}{5}", isUserOp ? "" : "A ", OperationType, isUserOp ? "Utilizator \"" + OperationOnProperty + "\"" : "\"" + OperationOnProperty + "\"", IN, OperationOn, OperationDetail != null ? " \"" + OperationDetail + "\"" : "");
             }

@@ -71,13 +71,13 @@ namespace RDMSAdmin
             docTypePropertyList.Items.Clear();
             if (SelectedItem != null)
             {
-                var brandDeletedProps =
+                var typeProperties =
                     Global.RdmsContext.doctypesmetas.Where(p => p.doc_type_id == SelectedItem.id).ToList();
 
                 // Properties with no name are marked for removal in the shared context. This only
                 // changes the context, and the rows are deleted on the next SaveChanges, which
                 // here runs only when new properties are saved.
-                var toRemove = brandDeletedProps.Where(n => n.meta_name == null);
+                var toRemove = typeProperties.Where(n => n.meta_name == null);
                 foreach (var t in toRemove)
                 {
                     Global.RdmsContext.doctypesmetas.Remove(t);
@@ -101,11 +101,11 @@ namespace RDMSAdmin
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            // A null SelectedItem means a new type. Its previous name is then null, and line 159
-            // passes true so the type is inserted rather than updated.
+            // A null SelectedItem means a new type. Its previous name is then null, and the save
+            // call passes true so the type is inserted rather than updated.
             var record = SelectedItem ?? new documenttype();
 
-            // The old name is captured before line 149 overwrites it, because the audit entry
+            // The old name is captured before the new name overwrites it, because the audit entry
             // needs both the old and the new name.
             var previousTypeName = record.name;
 
@@ -290,7 +290,7 @@ namespace RDMSAdmin
         private void docTypePropertyList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Selecting a property opens its name for editing. Apply stays disabled until the text
-            // changes (line 334).
+            // changes (propertyName_TextChanged).
             if (docTypePropertyList.SelectedIndex != -1)
             {
                 propertyName.Visibility = Visibility.Visible;

@@ -21,8 +21,8 @@ namespace RalleLiaSmartCardComm
                 {
                     string uid = args[0];
                     dummyDataToSign = System.Text.ASCIIEncoding.ASCII.GetBytes(uid);
-                    bool certSignerIsReady = false;
-                    foundCertificate = Signer.GetCertificateFromStore(uid, ref certSignerIsReady, null, true);
+                    bool isCancel = false;
+                    foundCertificate = Signer.GetCertificateFromStore(uid, ref isCancel, null, true);
                     if (foundCertificate != null)
                     {
                         signThread = new Thread(Sign);

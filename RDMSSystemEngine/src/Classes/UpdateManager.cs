@@ -51,7 +51,7 @@ namespace RDMSSystemEngine.Classes
 
         public List<string> GetPatchFileList(bool isAdmin)
         {
-            var changeTableNames = new List<string>();
+            var patchFileNames = new List<string>();
             try
             {
                 log.Info("Try get update List...");
@@ -82,7 +82,7 @@ namespace RDMSSystemEngine.Classes
                             String line;
                             while ((line = streamReader.ReadLine()) != null)
                             {
-                                changeTableNames.Add(line);
+                                patchFileNames.Add(line);
                             }
                         }
                     }
@@ -94,10 +94,10 @@ namespace RDMSSystemEngine.Classes
             catch (Exception ex)
             {
                 log.Error(MethodBase.GetCurrentMethod().DeclaringType.Name, ex);
-                return changeTableNames;
+                return patchFileNames;
             }
 
-            return changeTableNames;
+            return patchFileNames;
         }
 
         void WriteRequest(String postData)

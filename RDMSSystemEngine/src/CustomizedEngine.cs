@@ -204,8 +204,6 @@ namespace RDMSSystemEngine
                 id = _originalDocument.id;
 
                 originalDocument = _originalDocument;
-                id = originalDocument.id;
-                originalDocument = _originalDocument;
                 CreatedAsDateTime = Time.ToDateTime(originalDocument.created);
                 UpdatedAsDateTime = Time.ToDateTime(originalDocument.updated);
                 DocumentStillExists = true;
@@ -218,11 +216,11 @@ namespace RDMSSystemEngine
 
                 CreatedBy = Global.RdmsContext.users.Where(p => p.id == originalDocument.owner_user_id).Select(userList => userList.first_name + " " + userList.last_name).FirstOrDefault();
 
-                IsInEdit = locked != null ? true : false;
+                IsInEdit = locked != null;
 
                 InEditBy = locked != null ? DbMap.Users.Where(p => p.id == locked.user_id).Select(user => user.first_name + " " + user.last_name).FirstOrDefault() : string.Empty;
 
-                IsSigned = originalDocument.internal_file_name.ToUpper().Contains("P7S") ? true : false;
+                IsSigned = originalDocument.internal_file_name.ToUpper().Contains("P7S");
 
                 ArhiveDocState = archiveDocState != null ? archiveDocState : new documents_status { doc_id = id, status = (long)Enums.ArhivedState.NotArchived, archived_by = null };
 

@@ -325,17 +325,6 @@ namespace RDMSSystemEngine
 
                     }
 
-                    var entBuilder = new
-                        System.Data.Entity.Core.EntityClient.
-                        EntityConnectionStringBuilder();
-
-                    entBuilder.Metadata = @"res://*/model1.csdl|
-                        res://*/model1.ssdl|
-                        res://*/model1.msl";
-                    entBuilder.Provider = "System.Data.SQLite.EF6";
-                    entBuilder.ProviderConnectionString =
-                        @"data source=|DataDirectory|/rdms.sqlite;";
-
                     _dbContext = new Model1Container(true);
                     return _dbContext;
                 }

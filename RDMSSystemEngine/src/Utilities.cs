@@ -140,14 +140,11 @@ namespace RDMSSystemEngine
         /// </returns>
         public static bool VerifyMd5Hash(string input, string hash)
         {
-            using (MD5 md5Hash = MD5.Create())
-            {
-                string hashOfInput = GetMd5Hash(input);
+            string hashOfInput = GetMd5Hash(input);
 
-                StringComparer comparer = StringComparer.OrdinalIgnoreCase;
+            StringComparer comparer = StringComparer.OrdinalIgnoreCase;
 
-                return 0 == comparer.Compare(hashOfInput, hash);
-            }
+            return 0 == comparer.Compare(hashOfInput, hash);
         }
 
         public static BitmapSource ToBitmapSource(Bitmap source, int size = 16, int newWidth = 0, int newHeigth = 0)
@@ -173,11 +170,7 @@ namespace RDMSSystemEngine
 
         private static Size GetNewSize(Bitmap source, int size, int newWidth, int newHeigth)
         {
-            var sourceWidth = source.Width;
-            var sourceHeigth = source.Height;
-
-            Size newSize = GetNewSize(size, newWidth, newHeigth, sourceWidth, sourceHeigth);
-            return newSize;
+            return GetNewSize(size, newWidth, newHeigth, source.Width, source.Height);
         }
 
         public static Size GetNewSize(

@@ -65,12 +65,10 @@ namespace RalleLiaSmartCardComm
 
             if (result == true)
             {
-                byte[] b = dummyDataToSign;
-
-                foreach (byte item in b)
+                foreach (byte item in dummyDataToSign)
                 {
                     // Each byte is written as a decimal number from 0 to 255 on its own line.
-                    Console.WriteLine((int)item);
+                    Console.WriteLine(item);
                 }
 
             }

@@ -249,7 +249,7 @@ namespace RDMSSystemEngine.Classes
 
                     clientOperations.Add(Convert.ToInt64(Enums.AuditOperationOn.AdminAppLogin));
 
-                    var result = Global.RdmsContext.audits.Where(p => p.timestamp >= fromTimestamp && p.timestamp < toTimestamp && clientOperations.Contains((long)p.operation_on)).Select(entries => entries);
+                    var result = Global.RdmsContext.audits.Where(p => p.timestamp >= fromTimestamp && p.timestamp < toTimestamp && clientOperations.Contains((long)p.operation_on));
 
                     if (companyId != null)
                     {
@@ -291,7 +291,7 @@ namespace RDMSSystemEngine.Classes
 
                     clientOperations.Add(Convert.ToInt64(Enums.AuditOperationOn.AdminAppLogin));
 
-                    var result = Global.RdmsContext.audits.Where(p => p.timestamp >= fromTimestamp && p.timestamp < toTimestamp && !clientOperations.Contains((long)p.operation_on)).Select(entries => entries);
+                    var result = Global.RdmsContext.audits.Where(p => p.timestamp >= fromTimestamp && p.timestamp < toTimestamp && !clientOperations.Contains((long)p.operation_on));
 
                     if (companyId != null)
                     {

@@ -128,11 +128,9 @@ namespace RDMSSystemEngine.Classes
             }
 
 
-            string base64String;
             try
             {
-                base64String = Convert.ToBase64String(file, 0, file.Length);
-                return base64String;
+                return Convert.ToBase64String(file, 0, file.Length);
             }
             catch (Exception ex)
             {

@@ -95,7 +95,6 @@ namespace RDMSSystemEngine.Classes.Signitures
 
         public static bool VerifyMsg(byte[] data, byte[] encodedSignedCms)
         {
-            Pkcs9SigningTime signingTime = new Pkcs9SigningTime();
             ContentInfo contentInfo = new ContentInfo(data);
             SignedCms signedCms = new SignedCms(contentInfo, true);
             signedCms.Decode(encodedSignedCms);
@@ -214,7 +213,6 @@ namespace RDMSSystemEngine.Classes.Signitures
                             Pkcs9SigningTime signingTime = signedAttribute.Values[0] as Pkcs9SigningTime;
                             if (signingTime != null)
                             {
-                                string commonName = signerInfo.Certificate.Subject;
                                 lists.Add(new CustomCertificateInfo(signingTime.SigningTime, signerInfo.Certificate));
                             }
                         }
@@ -222,9 +220,7 @@ namespace RDMSSystemEngine.Classes.Signitures
                     }
                 }
 
-                var orderedList = lists.OrderByDescending(p => p.SignedTime).ToList();
-
-                return orderedList;
+                return lists.OrderByDescending(p => p.SignedTime).ToList();
             }
             catch
             {
